@@ -329,19 +329,18 @@ namespace KBiHincrBD
             }
             catch (CommunicationException ex)
             {
-                // A transport failure or timeout is not reported as an error. The method returns 0
-                // with the exception text in p_txtError and p_data_out set to 0. InicializaServer
-                // only treats a result of 1 as failure, so a reconnect during a network outage
-                // goes ahead to the retry.
+                // A transport failure or timeout is reported as a failed login: the method returns 1
+                // with the exception text in p_txtError and p_data_out set to 0, so a reconnect
+                // during a network outage stops in InicializaServer instead of retrying.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception ex)
             {

@@ -204,7 +204,7 @@ namespace KBiHincrBD.Tests
             object parametros = 1;
             Assert.Throws<COMException>(() => kbi.AS_Execute(tabla, "INSERT INTO " + tabla + " VALUES (@p0, 'Ana')", ref parametros, ref owner));
             Caida();
-            Assert.Equal(0, Login());
+            Assert.Equal(1, Login());
             Assert.NotEmpty(error);
             kbi.Set_Appserver("localhost", puerto);
             Login();
