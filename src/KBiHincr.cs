@@ -50,9 +50,12 @@ namespace KBiHincrBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // This replaces the channel without closing the previous one. Later calls and Dispose
-            // only ever touch the newest channel.
+            // The previous channel is aborted once the new one stands, so a reconnect leaves none
+            // open. Later calls and Dispose only ever touch the newest channel.
+            IClientChannel anterior = com as IClientChannel;
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHincrWCF>(valueA, valueB).Channel;
+            if (anterior != null)
+                anterior.Abort();
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
