@@ -67,12 +67,21 @@ namespace KBiHincrBD
             if (com != null)
             {
                 // A faulted channel cannot be closed gracefully, because Close would throw. Abort
-                // is the only clean shutdown in that state.
+                // is the only clean shutdown in that state, and also when Close itself fails.
                 if ((com as IClientChannel).State == CommunicationState.Faulted)
                     (com as IClientChannel).Abort();
 
                 else
-                    (com as IClientChannel).Close();
+                {
+                    try
+                    {
+                        (com as IClientChannel).Close();
+                    }
+                    catch (System.Exception)
+                    {
+                        (com as IClientChannel).Abort();
+                    }
+                }
             }
         }
 
