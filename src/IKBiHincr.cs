@@ -12,10 +12,10 @@ namespace KBiHincrBD
     public interface IKBiHincr
     {
         /// <summary>
-        /// valueA and valueB are passed through to ServiceWrapper to build the channel. Call this
-        /// before any other method.
+        /// host and port (the application server's host name and TCP port) are passed through to
+        /// ServiceWrapper to build the channel. Call this before any other method.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// A result of 1 means the login failed.

@@ -22,8 +22,8 @@ namespace KBiHincrBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         
         public KBiHincr()
         {
@@ -35,7 +35,7 @@ namespace KBiHincrBD
             // Reconnect first and only then log in again. ProgramLogin runs on the new channel,
             // and the service contract requires a session, so a fresh channel has no login state
             // until this call.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // This replays the payload from the most recent ProgramLogin. If ProgramLogin was
             // never called, g_data_in is null. A result of 1 counts as a failed login; any other
             // value goes on to the retry.
@@ -46,14 +46,14 @@ namespace KBiHincrBD
         }
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The previous channel is aborted once the new one stands, so a reconnect leaves none
             // open. Later calls and Dispose only ever touch the newest channel.
             IClientChannel anterior = com as IClientChannel;
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHincrWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHincrWCF>(host, port).Channel;
             if (anterior != null)
                 anterior.Abort();
         }
