@@ -41,7 +41,7 @@ namespace KBiHincrBD
             // value goes on to the retry.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
-                throw new System.Runtime.InteropServices.COMException(g_Txterror);
+                throw new COMException(g_Txterror);
             }
         }
 
@@ -53,7 +53,7 @@ namespace KBiHincrBD
             // The previous channel is aborted once the new one stands, so a reconnect leaves none
             // open. Later calls and Dispose only ever touch the newest channel.
             IClientChannel anterior = com as IClientChannel;
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiHincrWCF>(host, port).Channel;
+            com = new ServiceWrapper<ServiceReference.IKBiHincrWCF>(host, port).Channel;
             if (anterior != null)
                 anterior.Abort();
         }
@@ -133,7 +133,7 @@ namespace KBiHincrBD
                 Params = "";
             Object[] arrParams;
             // A scalar parameter is wrapped so it fits the object[] that the service expects.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 arrParams = (object[])Params;
             else
             {
@@ -405,8 +405,7 @@ namespace KBiHincrBD
         {
             try
             {
-                DateTime resultado = com.BuscarFechaServidor();
-                return resultado;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -484,8 +483,7 @@ namespace KBiHincrBD
             try
             {
                 Object[] arg_data_in = (Object[])pDataIN;
-                Int32 resultado = com.GenerarRMT(arg_data_in);
-                return resultado;
+                return com.GenerarRMT(arg_data_in);
             }
             catch (FaultException ex)
             {
