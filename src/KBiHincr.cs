@@ -364,8 +364,8 @@ namespace KBiHincrBD
         public Int32 Generic(Object pDataIN, out Object pDataOUT)
         {
             Object[] arg_data_in;
-            // The DBNull handling here matches AS_DataRequest, but the cast falls inside the try,
-            // so a bad type is wrapped.
+            // The DBNull handling here matches AS_DataRequest, and so does the cast: it sits
+            // outside the try, so a bad type throws InvalidCastException without being wrapped.
             if (!(pDataIN is System.DBNull))
                 arg_data_in = (Object[])pDataIN;
             else
@@ -413,8 +413,8 @@ namespace KBiHincrBD
             }
             catch (CommunicationException ex)
             {
-                // This method and the ones after it never reconnect. The caller has to call
-                // Set_Appserver and ProgramLogin again itself.
+                // This method and the ones after it, up to EjecutarSQL, never reconnect. The caller
+                // has to call Set_Appserver and ProgramLogin again itself.
                 throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException ex)
